@@ -97,7 +97,7 @@ namespace ImageLinker
         {
             // Resource and marker files are resolved under the startup folder; a missing file
             // throws before the form is shown.
-            marker = Image.FromFile(Application.StartupPath + @"\resources\marker.png");
+            marker = Image.FromFile(Path.Combine(Application.StartupPath, "resources", "marker.png"));
             using (TextReader tr = new StreamReader(Application.StartupPath + @"\markers\marker_template.xml"))
             {
                 markerTemplate = tr.ReadToEnd();
@@ -138,17 +138,12 @@ namespace ImageLinker
                 {
                     picBox.Hide();
                     txtFile.Text = file.FileName;
-                    // Reopening the same picture keeps current markers, so points loaded from the
-                    // file are appended to them again.
-                    if (!file.FileName.Equals(lastFilePath))
-                    {
-                        rectangles.Clear();
-                        pointsList.Clear();
-                        chListPoints.Items.Clear();
-                        // The template is reset before the new image path is filled in; without it
-                        // the slot would already be consumed.
-                        markerTemplate = oMarkerTemplate;
-                    }
+                    rectangles.Clear();
+                    pointsList.Clear();
+                    chListPoints.Items.Clear();
+                    // The template is reset before the new image path is filled in; without it
+                    // the slot would already be consumed.
+                    markerTemplate = oMarkerTemplate;
                     lastFilePath = file.FileName;
                     img = Image.FromFile(lastFilePath);
                     // Picks the saved entry whose image path equals the chosen file exactly, so
