@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -75,10 +76,11 @@ namespace ImageLinker
             pointsList.Clear();
             foreach (var point in rectangles)
                 pointsList.Add
-                    (String.Format(pointTemplate, point.Key.X, point.Key.Y, point.Value));
+                    (String.Format(pointTemplate, point.Key.X, point.Key.Y, SecurityElement.Escape(point.Value)));
 
             picBox.Invalidate();
             chList.Items.Remove(chList.SelectedItem);
+            saved = false;
         }
 
         /// <summary>
@@ -145,6 +147,8 @@ namespace ImageLinker
                     // the slot would already be consumed.
                     markerTemplate = oMarkerTemplate;
                     lastFilePath = file.FileName;
+                    if (img != null)
+                        img.Dispose();
                     img = Image.FromFile(lastFilePath);
                     // Picks the saved entry whose image path equals the chosen file exactly, so
                     // the same picture under another path string gets no markers.
@@ -160,12 +164,12 @@ namespace ImageLinker
                             int y = Convert.ToInt32(pointMarker.Attribute("y").Value);
                             String refPath = pointMarker.Descendants("refPath").First().Value;
 
-                            pointsList.Add(String.Format(pointTemplate, x, y, refPath));
+                            pointsList.Add(String.Format(pointTemplate, x, y, SecurityElement.Escape(refPath)));
                             Rectangle rt = new Rectangle(x, y, marker.Width, marker.Height);
                             rectangles.Add(new KeyValuePair<Rectangle, string>(rt, refPath));
                             chListPoints.Items.Add(String.Format("x: {0}, y: {1}", x, y), true);
-                            Graphics g = picBox.CreateGraphics();
-                            g.DrawImage(marker, rt);
+                            using (Graphics g = picBox.CreateGraphics())
+                                g.DrawImage(marker, rt);
                         }
                     }
 
@@ -188,9 +192,10 @@ namespace ImageLinker
                             ActiveForm.Width += w_diff;
                     }
 
-                    // Fills the image path and writes "{0}" back, so the later format call in
-                    // saving receives the points string.
-                    markerTemplate = String.Format(markerTemplate, lastFilePath, @"{0}");
+                    // Fills the image path, escaped for XML and with its braces doubled, and writes
+                    // "{0}" back, so the later format call in saving receives the points string.
+                    markerTemplate = String.Format(markerTemplate,
+                        SecurityElement.Escape(lastFilePath).Replace("{", "{{").Replace("}", "}}"), @"{0}");
                     picBox.Show();
                 }
             }
@@ -199,7 +204,6 @@ namespace ImageLinker
         void picBox_MouseClick(object sender, MouseEventArgs e)
         {
             PictureBox pb = (PictureBox)sender;
-            Graphics g = pb.CreateGraphics();
             // Places the marker so its bottom edge sits at the cursor and it is centered
             // horizontally: with a 20x30 marker, a click at (100, 200) gives (90, 170).
             int y = e.Y - marker.Height; //rectangle starting point relative to cursor point
@@ -219,15 +223,15 @@ namespace ImageLinker
                                 && p.Attribute("y").Value.Equals(rt.Y.ToString())).FirstOrDefault();
                         if (pointMarker != null)
                         {
-                            new Process()
+                            using (Process explorer = new Process()
                             {
                                 StartInfo = 
                                 {
                                     FileName = "explorer.exe",//Application Name
                                     Arguments = "\"" + pointMarker.Descendants("refPath").First().Value.Replace("\"", "") + "\""
                                 }
-                            }
-                            .Start();
+                            })
+                                explorer.Start();
                             return;
                         }
                     }
@@ -243,8 +247,9 @@ namespace ImageLinker
                 {
                     Rectangle rt = new Rectangle(x, y, marker.Width, marker.Height);
                     rectangles.Add(new KeyValuePair<Rectangle, string>(rt, builder.SelectedPath));
-                    pointsList.Add(String.Format(pointTemplate, x, y, builder.SelectedPath));
-                    g.DrawImage(marker, rt);
+                    pointsList.Add(String.Format(pointTemplate, x, y, SecurityElement.Escape(builder.SelectedPath)));
+                    using (Graphics g = pb.CreateGraphics())
+                        g.DrawImage(marker, rt);
                     chListPoints.Items.Add(String.Format("x: {0}, y: {1}", x, y), true);
                     saved = false;
                 }

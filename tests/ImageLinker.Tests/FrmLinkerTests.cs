@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -78,7 +79,7 @@ namespace ImageLinker.Tests
 
         static string Point(int x, int y, string refPath)
         {
-            return String.Format("<point x=\"{0}\" y=\"{1}\"><refPath>{2}</refPath></point>", x, y, refPath);
+            return String.Format("<point x=\"{0}\" y=\"{1}\"><refPath>{2}</refPath></point>", x, y, SecurityElement.Escape(refPath));
         }
 
         void Show()
@@ -238,20 +239,21 @@ namespace ImageLinker.Tests
         }
 
         [Fact]
-        public void ClickingAListRowRemovesThatMarker()
+        public void ClickingAListRowRemovesThatMarkerAndAsksToSaveOnClosing()
         {
-            string picture = Picture("a.png", 400, 300);
-            Seed(picture, Point(10, 20, dir), Point(300, 40, personal));
+            string picture = Picture("a.png", 400, 300), folder = Path.Combine(dir, "Tom & Jerry");
+            Seed(picture, Point(10, 20, dir), Point(300, 40, folder));
             Show();
             Browse(picture);
             CheckedListBox list = Get<CheckedListBox>("chListPoints");
 
             list.SelectedIndex = 0;
             Raise(list, "OnClick", EventArgs.Empty);
-            Get<Button>("btSave").PerformClick();
-
             Assert.Equal(new[] { "x: 300, y: 40" }, Listed());
-            Assert.Equal(new[] { "300,40," + personal }, SavedPoints(SavedMarkers().Single()));
+            Answer(dialog => Press(dialog, "Yes"));
+            form.Close();
+
+            Assert.Equal(new[] { "300,40," + folder }, SavedPoints(SavedMarkers().Single()));
         }
 
         [Fact]
@@ -261,7 +263,7 @@ namespace ImageLinker.Tests
             Get<Button>("btSave").PerformClick();
             Assert.Empty(SavedMarkers());
 
-            string picture = Picture("a.png", 400, 300);
+            string picture = Picture("vacanze {2024} & mare.png", 400, 300);
             Browse(picture);
             ClickPicture(100, 200, PickPersonal);
             Get<Button>("btSave").PerformClick();
