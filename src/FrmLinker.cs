@@ -208,7 +208,7 @@ namespace ImageLinker
             // horizontally: with a 20x30 marker, a click at (100, 200) gives (90, 170).
             int y = e.Y - marker.Height; //rectangle starting point relative to cursor point
 
-            int x = e.X - (int)(marker.Width / 2); //rectangle starting point relative to cursor point
+            int x = e.X - marker.Width / 2; //rectangle starting point relative to cursor point
 
             //search on DB if marker already exists
             if (elm != null)
@@ -280,8 +280,7 @@ namespace ImageLinker
                     oldElm.Remove();
                 }
             }
-            XDocument tmp = XDocument.Parse(String.Format(markerTemplate, sb.ToString()));
-            xdoc.Element("markers").Add(tmp.Element("marker"));
+            xdoc.Element("markers").Add(XDocument.Parse(String.Format(markerTemplate, sb.ToString())).Element("marker"));
             // The appended element becomes the current entry, so later clicks search the saved
             // points.
             elm = xdoc.Element("markers").Elements("marker").Last();
