@@ -29,7 +29,7 @@ namespace ImageLinker
         /// the concatenated points. After browsing, the image path is filled in and a literal
         /// placeholder is put back, leaving one slot for saving.
         /// </summary>
-        private String oMarkerTemplate, markerTemplate, pointTemplate;
+        private String originalMarkerTemplate, markerTemplate, pointTemplate;
         /// <summary>
         /// One serialized point element per marker, rebuilt from rectangles whenever a marker is
         /// removed, so both lists must stay in the same set.
@@ -103,7 +103,7 @@ namespace ImageLinker
             using (TextReader tr = new StreamReader(Application.StartupPath + @"\markers\marker_template.xml"))
             {
                 markerTemplate = tr.ReadToEnd();
-                oMarkerTemplate = markerTemplate;
+                originalMarkerTemplate = markerTemplate;
             }
             xdoc = XDocument.Load(Application.StartupPath + @"\markers\markers.xml");
             pointTemplate = @"<point x=""{0}"" y=""{1}"">" + @"<refPath>{2}</refPath>" + @"</point>";
@@ -145,7 +145,7 @@ namespace ImageLinker
                     chListPoints.Items.Clear();
                     // The template is reset before the new image path is filled in; without it
                     // the slot would already be consumed.
-                    markerTemplate = oMarkerTemplate;
+                    markerTemplate = originalMarkerTemplate;
                     lastFilePath = file.FileName;
                     if (img != null)
                         img.Dispose();
@@ -239,15 +239,15 @@ namespace ImageLinker
             }
 
             //show folder selector
-            using (FolderBrowserDialog builder = new FolderBrowserDialog())
+            using (FolderBrowserDialog folderBrowser = new FolderBrowserDialog())
             {
-                builder.ShowNewFolderButton = true;
-                builder.Description = "Seleziona la cartella da referenziare";
-                if (builder.ShowDialog().Equals(DialogResult.OK))
+                folderBrowser.ShowNewFolderButton = true;
+                folderBrowser.Description = "Seleziona la cartella da referenziare";
+                if (folderBrowser.ShowDialog().Equals(DialogResult.OK))
                 {
                     Rectangle rt = new Rectangle(x, y, marker.Width, marker.Height);
-                    rectangles.Add(new KeyValuePair<Rectangle, string>(rt, builder.SelectedPath));
-                    pointsList.Add(String.Format(pointTemplate, x, y, SecurityElement.Escape(builder.SelectedPath)));
+                    rectangles.Add(new KeyValuePair<Rectangle, string>(rt, folderBrowser.SelectedPath));
+                    pointsList.Add(String.Format(pointTemplate, x, y, SecurityElement.Escape(folderBrowser.SelectedPath)));
                     using (Graphics g = pb.CreateGraphics())
                         g.DrawImage(marker, rt);
                     chListPoints.Items.Add(String.Format("x: {0}, y: {1}", x, y), true);
